@@ -1,0 +1,258 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Diagnostics;
+using System.ServiceProcess;
+using System.IO;
+using tBreakWindowService.server;
+
+namespace tBreakWindowService {
+    public class tBreakService : ServiceBase {
+        public static String processName = tBreakWpfApplication.client.util.UserUtil.PROCESS_NAME;
+        private bool REQUIRE_UPDATE_LICENSE = false;
+        private bool STOPPED = false;
+        private static bool restarted = false;
+
+        private Thread workerThread;
+        private static Hashtable STORED_PROCESS = new Hashtable();
+        private bool PROCESSING = false;
+
+        private System.ComponentModel.IContainer components;
+        private System.IO.FileSystemWatcher FileSystemWatcher;
+
+        public tBreakService() {
+            this.InitializeComponent();
+        }
+
+        protected override void OnStart(string[] args) {
+            if (!restarted) {//First start...
+                //do house cleaning.
+                tBreakWpfApplication.client.util.FileConsole.CleanCommonFile();
+                tBreakWpfApplication.client.util.FileConsole.CONSOLE_FILE_PREFIX = System.Environment.UserName;
+                String processPath = ServiceUtil.findExeFilePath(tBreakService.processName);
+                String programPath = processPath.Substring(0, processPath.LastIndexOf(@"\"));
+                String backupDir = programPath + @"\data\backup";
+                String cacheDir = programPath + @"\data\cache";
+                ServiceUtil.removeOldFiles(backupDir, null, 5);
+                ServiceUtil.removeOldFiles(cacheDir, null, 5);
+            }
+
+            this.STOPPED = false;
+            STORED_PROCESS = new Hashtable();
+            this.PROCESSING = false;
+
+            FileSystemWatcher.Path = tBreakWpfApplication.client.util.AppDataUtil.getCommonTempDir();
+            FileSystemWatcher.Filter = "*UPDATE*.DAT";
+            try {
+                workerThread = new Thread(delegate () {
+                    while (true) {
+                        if (STOPPED) {
+                            return;
+                        }
+                        tBREAKtimer_ElapsedLOCKED(this, null);
+                        Thread.Sleep(10000);
+                    }
+                });
+                workerThread.Start();
+            }
+            catch (Exception ex) {
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("ERROR: " + ex.Message);
+            }
+        }
+
+        protected override void OnStop() {
+            STOPPED = true;
+
+            if (workerThread != null) {
+                workerThread.Abort();
+            }
+
+            // Clean stuff
+            Process[] procs = Process.GetProcessesByName(tBreakService.processName);
+            foreach (Process proc in procs) {
+                try {
+                    if (!proc.HasExited) {
+                        proc.Kill();
+                    }
+                }
+                catch (Exception) {
+                }
+            }
+        }
+
+        private void fileSystemWatcher_Created(object sender, FileSystemEventArgs e) {
+            try {
+                String fileName = e.Name;
+                String fullPath = e.FullPath;
+                if (fileName.ToUpper().EndsWith(".LOG") ||
+                    fileName.ToUpper().EndsWith(".TMP") ||
+                    !fileName.ToUpper().Contains("UPDATE") ||
+                    !fileName.ToUpper().EndsWith(".DAT")) {
+                    return;
+                }
+
+                String tBreakPath = ServiceUtil.findExeFilePath(tBreakService.processName);
+                String tBreakExeName = tBreakPath.Substring(tBreakPath.LastIndexOf(@"\") + 1);
+                String programPath = tBreakPath.Substring(0, tBreakPath.LastIndexOf(@"\"));
+                String backupDir = programPath + @"\data\backup";
+                String cacheDir = programPath + @"\data\cache";
+                if (!Directory.Exists(backupDir)) {
+                    Directory.CreateDirectory(backupDir);
+                }
+                if (!Directory.Exists(cacheDir)) {
+                    Directory.CreateDirectory(cacheDir);
+                }
+
+                String backupBinFileName = tBreakWpfApplication.client.util.CryptUtil.EncodeConstString(tBreakExeName);
+                String backupBinFilePath = backupDir + @"\" + backupBinFileName;
+                String updateBinFileName = tBreakWpfApplication.client.util.CryptUtil.EncodeConstString(fileName);
+                String updateBinFilePath = cacheDir + @"\" + updateBinFileName;
+                
+                if (!File.Exists(updateBinFilePath) &&
+                    File.Exists(tBreakPath)) {
+                    OnStop();
+                    File.Move(tBreakPath, backupBinFilePath);
+                    File.Copy(fullPath, tBreakPath);
+                    File.Copy(fullPath, updateBinFilePath);
+                    restarted = true;
+                    OnStart(null);
+                    tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("fileSystemWatcher_Created - \n{0}\n{1}\n{2}\n{3}", tBreakExeName, backupBinFileName, fileName, updateBinFileName));
+                }
+            }
+            catch (Exception ex) {
+                tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("ERROR: fileSystemWatcher_Created - {0}", ex.Message));
+            }
+        }
+
+        private void tBREAKtimer_ElapsedLOCKED(object sender, System.Timers.ElapsedEventArgs e) {
+            if (PROCESSING) {
+                return;
+            }
+            lock (this) {
+                tBreakWpfApplication.client.util.FileConsole.BeginBlock();
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("\n=============<LOCK>==============");
+                PROCESSING = true;
+                try {
+                    doWork();
+                }
+                catch (Exception ex) {
+                    tBreakWpfApplication.client.util.FileConsole.WriteLine("ERROR: " + ex.Message);
+                }
+                PROCESSING = false;
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("=============</LOCK>=============\n");
+                tBreakWpfApplication.client.util.FileConsole.EndBlock();
+            }
+        }
+
+        private void doWork() {
+            ProcessStarter ps = new ProcessStarter();
+            int activeSessionId = ps.activeUserSessionId;
+            IntPtr userToken = ps.activeUserToken;
+            if (userToken == IntPtr.Zero) {
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("userToken=" + userToken + "!");
+                return;
+            }
+            System.Security.Principal.WindowsIdentity userId = new System.Security.Principal.WindowsIdentity(userToken);
+            System.Security.Principal.WindowsImpersonationContext tokenImpersonationContext = userId.Impersonate();
+            String userSID = userId.Name;
+            String logonSID = tBreakWpfApplication.client.util.UserUtil.getLogonSID();
+            tokenImpersonationContext.Undo();
+            if (userId.IsSystem) {
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("userId.IsSystem=" + userId.IsSystem + "!");
+                return;
+            }
+            tBreakWpfApplication.client.util.UserUtil.systemStoreActiveUser(logonSID, userSID, activeSessionId);
+            bool isInstalled = tBreakWpfApplication.client.util.UserUtil.systemIsInstalledForME(logonSID, userSID);
+            if (isInstalled) {
+                this.startProcessIfNotFound_Win32(ps, tBreakService.processName);
+            }
+        }
+
+        private void startProcessIfNotFound_Win32(ProcessStarter processStarter, String processName) {
+            int sessionId = processStarter.activeUserSessionId;
+            bool is_process_started = ServiceUtil.isProcessStartedInUserSession(sessionId, processName);
+            if (!is_process_started) {
+                //Need to be found somewhere.
+                String processPath = ServiceUtil.findExeFilePath(processName);
+                processStarter.startProcess(processName, processPath);
+            }
+            else {
+                //Done!
+                tBreakWpfApplication.client.util.FileConsole.WriteLine("sessionId=" + sessionId + " process is found!");
+            }
+        }
+
+
+
+        private void startProcessIfNotFound_NamedPipe(ProcessStarter processStarter, String processName, String userName) {
+            String refKey = userName;
+            tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey);
+            bool is_process_started = isProcessStarted(refKey);
+            if (!is_process_started) {
+                bool is_process_valid = validateProcessALIVE(refKey);
+                if (!is_process_valid) {
+                    //Need to be revived.
+                    String processPath = ServiceUtil.findExeFilePath(processName);
+                    bool is_run_succeed = processStarter.startProcess(processName, processPath);
+                    if (is_run_succeed) {
+                        STORED_PROCESS.Add(refKey, DateTime.Now);
+                    }
+                }
+                else {
+                    STORED_PROCESS.Add(refKey, DateTime.Now);
+                }
+            }
+            else {
+                bool is_process_valid = validateProcessALIVE(refKey);
+                if (!is_process_valid) {
+                    //Need to be revived.
+                    STORED_PROCESS.Remove(refKey);
+                    tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey + " process is not valid!");
+                }
+                else {
+                    //Done!
+                    tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey + " process is still valid!");
+                }
+            }
+        }
+
+        private bool isProcessStarted(String refkey) {
+            foreach (String refkey1 in STORED_PROCESS.Keys) {
+                tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("\tSTORED_PROCESS[{0}] = {1}", refkey1, STORED_PROCESS[refkey1]));
+            }
+            return STORED_PROCESS.ContainsKey(refkey);
+        }
+
+        private bool validateProcessALIVE(String refKey) {
+            PipeClient pc = new PipeClient(refKey);
+            bool is_process_valid = pc.runRead();
+            return is_process_valid;
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && components != null) {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent() {
+            this.FileSystemWatcher = new System.IO.FileSystemWatcher();
+            ((System.ComponentModel.ISupportInitialize)(this.FileSystemWatcher)).BeginInit();
+            // 
+            // FileSystemWatcher
+            // 
+            this.FileSystemWatcher.EnableRaisingEvents = true;
+            this.FileSystemWatcher.Created += new System.IO.FileSystemEventHandler(fileSystemWatcher_Created);
+            // 
+            // tBreakService
+            // 
+            this.ServiceName = "tBreakService";
+            ((System.ComponentModel.ISupportInitialize)(this.FileSystemWatcher)).EndInit();
+
+        }
+    }
+
+}

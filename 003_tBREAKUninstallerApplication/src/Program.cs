@@ -1,0 +1,97 @@
+using System;
+using System.Collections;
+using System.Threading;
+using Microsoft.Win32;
+using System.Diagnostics;
+using tBreakWpfApplication.client;
+using tBreakWpfApplication.client.util;
+
+namespace tBREAKUninstallerApplication
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            String[] myArgs = Environment.GetCommandLineArgs();
+            String productCode = "";
+            foreach (String myArg in myArgs)
+            {
+                productCode = "{DEAB40C4-EAA6-402A-982B-C0A19278BCB2}";
+                String[] abc = myArg.Split("=".ToCharArray());
+                if (abc[0].ToLower() == "/u")
+                {
+                    productCode = abc[1];
+                }
+                uninstall(productCode);               
+            }
+        }
+
+        static void uninstall(String productCode)
+        {
+            string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            Process uninstallproc = new Process();               
+            uninstallproc.StartInfo.FileName = systemFolder + "\\msiexec.exe"; //uninstall commands
+            uninstallproc.StartInfo.Arguments = " /x \"" + productCode.Replace("\"", "") + "\"";
+            uninstallproc.StartInfo.UseShellExecute = false;
+            uninstallproc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden; //hides the window 
+            uninstallproc.Start();
+        }
+
+
+
+        static void Main1(string[] args)
+        {
+            try
+            {
+                tBreakWpfApplication.client.util.Win32Util.RunSwitchToFadeScreen();
+                Thread.Sleep(MonitorLOCK.TICK_TIME * 1000);
+                tBreakWpfApplication.client.util.UserUtil.isLOCKED();
+                tBreakWpfApplication.client.util.Win32Util.RunSwitchToOrigScreen();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
+            Console.ReadLine();
+        }
+
+        static void Main2(string[] args)
+        {
+            try
+            {
+                Hashtable ht = tBreakWpfApplication.client.util.UserUtil.systemGetInstalledSoftware(tBreakWpfApplication.client.util.UserUtil.INSTALLED_DISPLAY_NAME);
+                if (ht != null)
+                {
+                    String loc = (String)ht["RegistryKeyLocation"];
+                    Console.WriteLine("RegistryKeyLocation=" + ht["RegistryKeyLocation"]);
+                    if (!String.IsNullOrEmpty(loc))
+                    {
+                        loc = loc.Replace("HKEY_LOCAL_MACHINE\\", "");
+                        RegistryKey reg = Registry.LocalMachine.OpenSubKey(loc);
+                        Console.WriteLine(reg.ToString());
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
+            Console.ReadLine(); 
+        }
+
+        static void Main3(string[] args)
+        {
+            try
+            {
+                String abc = "abc=1.2.3";
+                Console.WriteLine(abc.Substring(abc.IndexOf("=")  + 1));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
+            Console.ReadLine();
+        }
+
+    }
+}
