@@ -91,8 +91,8 @@ namespace tBreakWpfApplication.client.util
         [System.Runtime.InteropServices.DllImport("KERNEL32.DLL", EntryPoint = "RtlZeroMemory")]
         public static extern bool ZeroMemory(IntPtr Destination, int Length);
 
-        private static string publicOnlyKeyXML = @"<RSAKeyValue><Modulus>4kl6zaVTF/Pmpzhj7kexHSibjIZj6dlC+OH/R6HGlpKlb07nSxgdk+Yg1g6oJlBYWBp2PJmzEWlR4IY7uIJL2PGRAjjoCggLwtXYXIEmpV3b2/5/RYmX4wfL+68A/YzXyldToiKA1ODQg7JkC6ezz+d63/H8xVJKY1Gr053XXXk=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
-        private static string publicPrivateKeyXML = @"<RSAKeyValue>YOUR_RSA_PRIVATE_KEY_XML</RSAKeyValue>";
+        private static string publicOnlyKeyXML = @"<RSAKeyValue><Modulus>zHoodWqH0XMkoGW+y2hDtyyrERx86x9iT0cnXPBIOKTSH11/MWBUIXcSOIAwz4jZ2/6CCk4jHMyWlhv9dKVdPDFFS7SZ+C3dbYt7jpZTpqRtoHvfgRsbD/+joMHC8hV8LMmyusqp3GJShZSslAjjR19+1WyZsgyNRQKHSNFVyu8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+        private static string publicPrivateKeyXML = @"<RSAKeyValue><Modulus>zHoodWqH0XMkoGW+y2hDtyyrERx86x9iT0cnXPBIOKTSH11/MWBUIXcSOIAwz4jZ2/6CCk4jHMyWlhv9dKVdPDFFS7SZ+C3dbYt7jpZTpqRtoHvfgRsbD/+joMHC8hV8LMmyusqp3GJShZSslAjjR19+1WyZsgyNRQKHSNFVyu8=</Modulus><Exponent>AQAB</Exponent><P>6St6TYEK8yUPqXocyIZxii1r8CQiZAr6rX0D8lrZ9OfYWDYZ00efZjmZBU0Hi5wN0WKW1eCc5FiY09jgjkYKKw==</P><Q>4H977TB6h/0zlL347bskQeN11SM7zK2JBdmqD/45NZO4seu5oDXjM6jvo7b0tafdBHeltqsFcNWwOulxzpw0TQ==</Q><DP>nmCE004ahOsgh0pFcMM5LdUKYvP4VCHNAbhPzPd+4kX0gn5E7mjQ0Zu/34Th4idej2G6+I13o/a13/eJF7plPw==</DP><DQ>FH6u8p1tYkLUVazuL83Y5ob8d+PKjsn862LOqr0bve9pehy6Co1A27N9hSWru3XCsKi3oTCFw6JOf2JWeHU8NQ==</DQ><InverseQ>Zuum0QEp/v0aYx4OpOW8yMcjq/A2SwUYh0rYM3aHEyur+2LoF+nSpcZ4rD7FiDY+SkUfBRX4R7epGgLWmHZNtA==</InverseQ><D>HHbI2Qd6XqK7r4RaWfBqtL4IFjqz/PsCcWzDQwHD2/a9tVYLlbEGJR5xL+JQaSNwyFoWeh7EbobgU4cT8j/uyWmQp2NwAz90JIBa6yGuAiBMUNQUO5ALJeKdN5GDyF9IV2YEYt/Usa7gQAICFxbXzUbv3cQa0P9CvqoBehld2Gk=</D></RSAKeyValue>";
          
         private static String PRETMP = null;
         private static String POSTMP = null;
@@ -189,7 +189,7 @@ namespace tBreakWpfApplication.client.util
         {
             if (_cachedSecretKey != null) return _cachedSecretKey ;
         
-            _cachedSecretKey = DecodeFrom64("YOUR_BASE64_DES_KEY") ;
+            _cachedSecretKey = DecodeFrom64("UlVxa0VvOGU=") ;
             
             return _cachedSecretKey;
         }

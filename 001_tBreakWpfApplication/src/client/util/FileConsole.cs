@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using System.Threading;
-using tBreakWpfApplication.client.struts.form;
 using System.Diagnostics;
 
 namespace tBreakWpfApplication.client.util

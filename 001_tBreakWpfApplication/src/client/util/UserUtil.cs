@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
-using tBreakWpfApplication.client.struts.form;
 using tBreakWpfApplication.client.ui;
 
 namespace tBreakWpfApplication.client.util
