@@ -43,7 +43,7 @@ namespace tBreakWindowService {
             STORED_PROCESS = new Hashtable();
             this.PROCESSING = false;
 
-            FileSystemWatcher.Path = tBreakWpfApplication.client.util.AppDataUtil.getCommonTempDir();
+            FileSystemWatcher.Path = Path.GetFullPath(tBreakWpfApplication.client.util.AppDataUtil.getCommonTempDir());
             FileSystemWatcher.Filter = "*UPDATE*.DAT";
             try {
                 workerThread = new Thread(delegate () {
