@@ -13,17 +13,16 @@ namespace tBREAKUninstallerApplication
         static void Main(string[] args)
         {
             String[] myArgs = Environment.GetCommandLineArgs();
-            String productCode = "";
+            String productCode = "{DEAB40C4-EAA6-402A-982B-C0A19278BCB2}";
             foreach (String myArg in myArgs)
             {
-                productCode = "{DEAB40C4-EAA6-402A-982B-C0A19278BCB2}";
                 String[] abc = myArg.Split("=".ToCharArray());
                 if (abc[0].ToLower() == "/u")
                 {
                     productCode = abc[1];
                 }
-                uninstall(productCode);               
             }
+            uninstall(productCode);
         }
 
         static void uninstall(String productCode)
