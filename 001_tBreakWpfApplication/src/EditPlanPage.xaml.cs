@@ -13,6 +13,8 @@ namespace tBreakWpfApplication
         public EditPlanPage()
         {
             InitializeComponent();
+            // Back to the plan page the app shows.
+            mainLink.NavigateUri = new Uri(App.TRIAL_LIC_MODE ? "trialpage.xaml" : "MainPage.xaml", UriKind.Relative);
         }
 
         /// <summary>
