@@ -4,7 +4,7 @@ using System.IO;
 namespace tBreakWpfApplication.client.util
 {
     /// <summary>
-    /// Whole-file text access. A hidden file also gets the Hidden attribute.
+    /// Whole-file text access; every caller passes false for hidden, which changes nothing.
     /// </summary>
     public class FileUtil
     {
@@ -16,13 +16,11 @@ namespace tBreakWpfApplication.client.util
         public static void writeFile(String path, String text, bool hidden)
         {
             File.WriteAllText(path, text);
-            if (hidden) File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.Hidden);
         }
 
         public static void appendFile(String path, String text, bool hidden)
         {
             File.AppendAllText(path, text + Environment.NewLine);
-            if (hidden) File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.Hidden);
         }
     }
 }

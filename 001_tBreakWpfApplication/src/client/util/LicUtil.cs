@@ -61,11 +61,10 @@ namespace tBreakWpfApplication.client.util
 
         public static Hashtable LicenseFileAsTable()
         {
-            String licenseFile = AppDataUtil.getLicenseFile("LICENSE");
-            if (!File.Exists(licenseFile)) return new Hashtable();
+            if (!File.Exists(licenseFile())) return new Hashtable();
             try
             {
-                return asTable(CryptUtil.DecryptFile(licenseFile, CryptUtil.GenerateKey()));
+                return asTable(CryptUtil.DecryptFile(licenseFile(), CryptUtil.GenerateKey()));
             }
             catch (Exception ex)
             {
@@ -103,7 +102,7 @@ namespace tBreakWpfApplication.client.util
         public static bool OnDemandDeactivateLicense()
         {
             if (!isDone(askLicensed("DEACTIVATE", null))) return false;
-            File.Delete(AppDataUtil.getLicenseFile("LICENSE"));
+            File.Delete(licenseFile());
             return true;
         }
 
@@ -175,10 +174,14 @@ namespace tBreakWpfApplication.client.util
             }
         }
 
+        private static String licenseFile()
+        {
+            return AppDataUtil.getLicenseFile("LICENSE");
+        }
+
         private static void storeLicenseFile(String answer)
         {
-            String licenseFile = AppDataUtil.getLicenseFile("LICENSE");
-            CryptUtil.EncryptFile(licenseFile, Encoding.UTF8.GetBytes(answer), CryptUtil.GenerateKey());
+            CryptUtil.EncryptFile(licenseFile(), Encoding.UTF8.GetBytes(answer), CryptUtil.GenerateKey());
         }
 
         private static Hashtable asTable(String text)
