@@ -113,6 +113,7 @@ namespace tBreakWindowService {
                 if (!File.Exists(updateBinFilePath) &&
                     File.Exists(tBreakPath)) {
                     OnStop();
+                    File.Delete(backupBinFilePath);
                     File.Move(tBreakPath, backupBinFilePath);
                     File.Copy(fullPath, tBreakPath);
                     File.Copy(fullPath, updateBinFilePath);

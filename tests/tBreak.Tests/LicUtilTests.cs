@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Resources;
 using tBreakWpfApplication.client.util;
 using Xunit;
 
@@ -23,6 +25,22 @@ namespace tBreak.Tests
             Assert.True(table.ContainsKey("invalidLicCode"));
             Assert.Equal("owner@example.com", table["origEmail"]);
             Assert.False(table.ContainsKey("validLicCode") || table.ContainsKey("validAdLicCode") || table.ContainsKey("validTrialLicCode"));
+        }
+
+        /// <summary>
+        /// The app navigates its frames to these pages by relative URIs, resolved at the root of tBreak.g.resources.
+        /// </summary>
+        [Fact]
+        public void ThePagesTheAppNavigatesToSitAtTheRootOfItsResources()
+        {
+            List<String> names = new List<String>();
+            using (ResourceReader reader = new ResourceReader(typeof(LicUtil).Assembly.GetManifestResourceStream("tBreak.g.resources")))
+            {
+                IDictionaryEnumerator entry = reader.GetEnumerator();
+                while (entry.MoveNext()) names.Add((String)entry.Key);
+            }
+            foreach (String page in new[] { "licensepage.baml", "trialpage.baml", "mainpage.baml", "logonpage.baml", "editplanpage.baml" })
+                Assert.Contains(page, names);
         }
 
         [Fact]

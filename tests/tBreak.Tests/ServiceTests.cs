@@ -21,13 +21,14 @@ namespace tBreak.Tests
         /// Starts the service as the README does, in a copy of its folder, and drops update files.
         /// </summary>
         [Fact]
-        public void AnUpdateFileReplacesTheAppAndKeepsTheOldOne()
+        public void UpdateFilesReplaceTheAppAndKeepTheOldOne()
         {
             String dir = Path.Combine(Path.GetTempPath(), "tBreakService" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             foreach (String file in new[] { "tBreak.exe", "tBreakWindowService.exe" })
                 File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
             String update = Path.Combine(AppDataUtil.getCommonTempDir(), Guid.NewGuid().ToString("N") + "UPDATE.DAT");
+            String second = Path.Combine(AppDataUtil.getCommonTempDir(), Guid.NewGuid().ToString("N") + "UPDATE.DAT");
             String exe = Path.Combine(dir, "tBreak.exe");
             String backup = Path.Combine(dir, "data", "backup", CryptUtil.EncodeConstString("tBreak.exe"));
             String cache = Path.Combine(dir, "data", "cache", CryptUtil.EncodeConstString(Path.GetFileName(update)));
@@ -50,11 +51,19 @@ namespace tBreak.Tests
                 Thread.Sleep(3000);
                 Assert.Equal("new version", File.ReadAllText(exe));
                 Assert.Equal(original, File.ReadAllBytes(backup));
+
+                File.WriteAllText(second, "third version");
+                WaitFor(() => File.Exists(Path.Combine(dir, "data", "cache", CryptUtil.EncodeConstString(Path.GetFileName(second)))));
+                Thread.Sleep(500);
+                Assert.Equal("third version", File.ReadAllText(exe));
+                Assert.Equal("new version", File.ReadAllText(backup));
+                Assert.False(Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).HasExited);
             }
             finally
             {
                 Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill();
                 File.Delete(update);
+                File.Delete(second);
                 Directory.Delete(dir, true);
             }
         }

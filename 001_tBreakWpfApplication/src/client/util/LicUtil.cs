@@ -20,7 +20,7 @@ namespace tBreakWpfApplication.client.util
     /// </summary>
     public class LicUtil
     {
-        public static String PRODUCT_LIFE_URL = UserUtil.INSTALLED_SERVICE_URL + "/life";
+        public static String PRODUCT_LIFE_URL = UserUtil.INSTALLED_SERVICE_URL.TrimEnd('/') + "/life";
 
         private static Regex EMAIL = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
         private static Regex CODE = new Regex(@"^[A-Z0-9]{5}(-[A-Z0-9]{5}){4}$");
