@@ -37,6 +37,8 @@ namespace tBreakWpfApplication
 
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
+            // With no plan selected there is nothing to save.
+            if (lbSelectedPlans.SelectedItem == null) return;
             NameValue mode = (NameValue)lbModes.SelectedItem;
             NameValue offBegin = (NameValue)lbOffBegins.SelectedItem;
             NameValue offEnd = (NameValue)lbOffEnds.SelectedItem;

@@ -85,7 +85,7 @@ namespace tBreakWpfApplication
             appCurrent.MainWindow.IsHitTestVisible = false;
 
             Plan addedItemPlan = (Plan)e.AddedItems[0];
-            Plan removedItemPlan = (Plan)e.RemovedItems[0];
+            Plan removedItemPlan = e.RemovedItems.Count > 0 ? (Plan)e.RemovedItems[0] : null;
 
             try
             {

@@ -81,10 +81,9 @@ namespace tBreakWpfApplication
             // catch so that a failure does not leave the window frozen.
             appCurrent.MainWindow.IsHitTestVisible = false;
 
-            // Both indexes assume a single-selection swap. A first selection with nothing removed
-            // throws, and the catch then logs it.
+            // A first selection removes nothing: a refused change then selects nothing again.
             Plan newPlan = (Plan)e.AddedItems[0];
-            Plan oldPlan = (Plan)e.RemovedItems[0];
+            Plan oldPlan = e.RemovedItems.Count > 0 ? (Plan)e.RemovedItems[0] : null;
             try
             {
                 double newSession = double.Parse(newPlan.Session);

@@ -413,7 +413,8 @@ namespace tBreakWpfApplication.client
 						// if only locked by user or by sleep or by bios, all things are recorded correctly...
 						// unexpected problem is computer shutdown...
 						// so, only one time recording, delete when unlock, and dismiss when initiating...
-						storeTimeLOG(LOG_TYPE.LOCK, DateTime.Now);
+						// a resumed break keeps its first start...
+						storeTimeLOG(LOG_TYPE.LOCK, swElapsed.LOCK_BEGIN_TIME);
 						
 						while(remainLOCKTIME > 0)
 						{
@@ -834,7 +835,7 @@ namespace tBreakWpfApplication.client
 			// two bounds. Example: 1320 to 1380 is 22:00 to 23:00.
 			if(OFF_BEGIN <= OFF_END)
 			{
-				if((nextTime >= OFF_BEGIN) && (nextTime <= OFF_END))
+				if((nextTime >= OFF_BEGIN) && (currTimeOn <= OFF_END))
 				{
 					onTheverge = true;
 					
@@ -846,11 +847,11 @@ namespace tBreakWpfApplication.client
 			}
 			else // SLEEP TIME SPANS MIDNIGHT...
 			{
-				if(nextTime <= OFF_END)
+				if(currTimeOn <= OFF_END)
 				{
 					onTheverge = true;
 				}
-				else if((nextTime >= OFF_BEGIN) && (nextTime <= 24*60))
+				else if((nextTime >= OFF_BEGIN) && (currTimeOn <= 24*60))
 				{
 					onTheverge = true;
 				}

@@ -100,9 +100,8 @@ namespace tBreakWpfApplication.client.ui
             {
                 AppDataUtil.recreateFile(xfile);
             }
-            // ASCII encoding turns any non-ASCII character in names or values into '?', so such
-            // data does not survive a save and reload.
-            byte[] buffer = Encoding.ASCII.GetBytes(xmlDoc.ToString());
+            // Written as UTF-8, the encoding the declaration names and the read expects.
+            byte[] buffer = Encoding.UTF8.GetBytes(xmlDoc.ToString());
             CryptUtil.EncryptFile(xfile, buffer, sSecretKey);
         }
 
@@ -129,16 +128,17 @@ namespace tBreakWpfApplication.client.ui
                 {
                     try
                     {
-                        // If the read fails with anything other than "Bad Data." the exception is
-                        // swallowed and xmlDoc stays null, so the handler subscription below
-                        // throws and the outer catch rethrows it.
+                        // A file that can't be decrypted or parsed gives an empty <users> root.
                         xmlDoc = HandleRead(xfile);
                     }
                     catch (Exception ex)
                     {
-                        // On a "Bad Data." decrypt failure the file is deleted but xmlDoc is never
-                        // assigned here, so the subscription below throws and the caller sees the
-                        // exception; the next construction then starts from an empty document.
+                        // On a "Bad Data." decrypt failure the corrupted file is also deleted.
+                        FileConsole.WriteLine("ERROR: " + ex.Message);
+                        xmlDoc = new XDocument(
+                                    new XDeclaration("1.0", "utf-8", "yes"),
+                                    new XElement("users")
+                                 );
                         if (ex.Message.StartsWith("Bad Data."))
                         {
                             // Retry
@@ -657,9 +657,8 @@ namespace tBreakWpfApplication.client.ui
                     // current culture, so a culture change between write and read can make this
                     // throw.
                     DateTime then = DateTime.Parse(tsstamp.Value);
-                    // Only the day of the year is compared, so a stamp exactly one year old on the
-                    // same day does not reset the counter.
-                    if (DateTime.Now.DayOfYear != then.DayOfYear)
+                    // A stamp from any other date resets the counter.
+                    if (DateTime.Now.Date != then.Date)
                     {
                         user.SetAttributeValue("timestamp", DateTime.Now);
                         user.SetAttributeValue("elapsed", 0);
@@ -673,7 +672,7 @@ namespace tBreakWpfApplication.client.ui
             if (elapsedAttr != null)
             {
                 // A non-numeric elapsed value throws FormatException here.
-                double elapsedTime = double.Parse(elapsedAttr.Value) + interval;
+                double elapsedTime = (double)elapsedAttr + interval;
                 user.SetAttributeValue("elapsed", elapsedTime);
                 return elapsedTime;
             }

@@ -156,9 +156,9 @@ namespace tBreakWpfApplication.client.util
             try
             {
  
-                FileSystemAccessRule usersRule = new FileSystemAccessRule("Users",
+                FileSystemAccessRule usersRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                                                                   FileSystemRights.FullControl,
-                                                                  InheritanceFlags.None,
+                                                                  InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                                                                   PropagationFlags.None,
                                                                   AccessControlType.Allow);
                 DirectorySecurity ds = new DirectorySecurity(dirpath, AccessControlSections.Group);

@@ -134,6 +134,7 @@ namespace tBreakWpfApplication.client.util
             catch (CryptographicException ce)
             {
                 FileConsole.WriteLine(ce.Message);
+                throw;
             }
 
 
@@ -157,6 +158,7 @@ namespace tBreakWpfApplication.client.util
             catch (CryptographicException ce)
             {
                 FileConsole.WriteLine(ce.Message);
+                throw;
             }
 
             // Convert the byte array back to a string message

@@ -59,8 +59,13 @@ namespace tBreakWpfApplication.client.util
             {
                 WindowsImpersonationContext context = ImpersonateUser(sUsername, sPassword);
                 if (context != null) {
-                    val = IsAdminByUsername(sUsername);
-                    context.Undo();
+                    try {
+                        val = IsAdminByUsername(sUsername);
+                    }
+                    finally {
+                        context.Undo();
+                        context.Dispose();
+                    }
                     context = null;
                 }
             }
@@ -76,7 +81,7 @@ namespace tBreakWpfApplication.client.util
         {
             List<String> vList = ImpersonateUtil.GetADGroupUsers();
             FileConsole.WriteLine(String.Join(",", vList.ToArray()));
-            return vList.Contains(sUsername);
+            return vList.Contains(sUsername, StringComparer.OrdinalIgnoreCase);
         }
 
         private static List<String> GetADGroupUsers()

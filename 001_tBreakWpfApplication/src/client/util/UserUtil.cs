@@ -232,6 +232,7 @@ namespace tBreakWpfApplication.client.util
             }
             if (p != null)
             {
+                p.Dispose();
                 return true;
             }
             else
@@ -297,9 +298,8 @@ namespace tBreakWpfApplication.client.util
             uName = null;
             try
             {
-                // Opened writable, so without write access the open throws and the method returns
-                // false with both outputs null.
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey (@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY, true);
+                // Opened read-only, so users without write access read the values too.
+                using (RegistryKey regkey = Registry.LocalMachine.OpenSubKey (@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY))
                 if (regkey != null)
                 {
                    if (regkey.GetValue("InstalledUserSID") != null)
@@ -330,7 +330,7 @@ namespace tBreakWpfApplication.client.util
             // installer.
             if (isHKLM)
             {
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY, true);
+                using (RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY, true))
                 if (regkey != null)
                 {
                      regkey.SetValue("InstalledType", "MULTI-USERS");
@@ -340,7 +340,7 @@ namespace tBreakWpfApplication.client.util
             }
             else
             {
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY, true);
+                using (RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\" + INSTALLED_SERVICE_KEY, true))
                 if (regkey != null)
                 {
                     regkey.SetValue("InstalledType", "MULTI-USERS");
@@ -361,9 +361,9 @@ namespace tBreakWpfApplication.client.util
             {
                 try
                 {
-                    rk = Registry.LocalMachine.OpenSubKey(rkName, true);
                     // A missing key makes rk null; the throw is swallowed and the next path is
                     // tried.
+                    using (rk = Registry.LocalMachine.OpenSubKey(rkName))
                     foreach (string valueName in rk.GetValueNames())
                     {
                         if ("UserMachineHive".Equals(valueName))
@@ -389,7 +389,7 @@ namespace tBreakWpfApplication.client.util
             {
                 try
                 {
-                    rk = Registry.CurrentUser.OpenSubKey(rkName, true);
+                    using (rk = Registry.CurrentUser.OpenSubKey(rkName, true))
                     foreach (string valueName in rk.GetValueNames())
                     {
                         if ("UserMachineHive".Equals(valueName))
@@ -442,7 +442,7 @@ namespace tBreakWpfApplication.client.util
             {
                 try
                 {
-                    rk = Registry.LocalMachine.OpenSubKey(rkName, true);
+                    rk = Registry.LocalMachine.OpenSubKey(rkName);
                     FileConsole.WriteLine(rk.ToString());
                     foreach (string valueName in rk.GetValueNames())
                     {
