@@ -112,6 +112,18 @@ namespace tBreakWindowService {
                 
                 if (!File.Exists(updateBinFilePath) &&
                     File.Exists(tBreakPath)) {
+                    // Waits (5 minutes at most) for the writer to close the update, so the whole file is applied.
+                    int retryAttempt = 300;
+                    while (retryAttempt > 0) {
+                        try {
+                            using (File.Open(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read)) { }
+                            retryAttempt = 0;
+                        }
+                        catch (IOException) {
+                            if (--retryAttempt == 0) throw;
+                            Thread.Sleep(1000);
+                        }
+                    }
                     OnStop();
                     File.Delete(backupBinFilePath);
                     File.Move(tBreakPath, backupBinFilePath);
@@ -155,19 +167,20 @@ namespace tBreakWindowService {
                 tBreakWpfApplication.client.util.FileConsole.WriteLine("userToken=" + userToken + "!");
                 return;
             }
-            System.Security.Principal.WindowsIdentity userId = new System.Security.Principal.WindowsIdentity(userToken);
-            System.Security.Principal.WindowsImpersonationContext tokenImpersonationContext = userId.Impersonate();
-            String userSID = userId.Name;
-            String logonSID = tBreakWpfApplication.client.util.UserUtil.getLogonSID();
-            tokenImpersonationContext.Undo();
-            if (userId.IsSystem) {
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("userId.IsSystem=" + userId.IsSystem + "!");
-                return;
-            }
-            tBreakWpfApplication.client.util.UserUtil.systemStoreActiveUser(logonSID, userSID, activeSessionId);
-            bool isInstalled = tBreakWpfApplication.client.util.UserUtil.systemIsInstalledForME(logonSID, userSID);
-            if (isInstalled) {
-                this.startProcessIfNotFound_Win32(ps, tBreakService.processName);
+            using (System.Security.Principal.WindowsIdentity userId = new System.Security.Principal.WindowsIdentity(userToken)) {
+                System.Security.Principal.WindowsImpersonationContext tokenImpersonationContext = userId.Impersonate();
+                String userSID = userId.Name;
+                String logonSID = tBreakWpfApplication.client.util.UserUtil.getLogonSID();
+                tokenImpersonationContext.Undo();
+                if (userId.IsSystem) {
+                    tBreakWpfApplication.client.util.FileConsole.WriteLine("userId.IsSystem=" + userId.IsSystem + "!");
+                    return;
+                }
+                tBreakWpfApplication.client.util.UserUtil.systemStoreActiveUser(logonSID, userSID, activeSessionId);
+                bool isInstalled = tBreakWpfApplication.client.util.UserUtil.systemIsInstalledForME(logonSID, userSID);
+                if (isInstalled) {
+                    this.startProcessIfNotFound_Win32(ps, tBreakService.processName);
+                }
             }
         }
 
