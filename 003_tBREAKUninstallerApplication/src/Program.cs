@@ -17,7 +17,7 @@ namespace tBREAKUninstallerApplication
             foreach (String myArg in myArgs)
             {
                 String[] abc = myArg.Split("=".ToCharArray());
-                if (abc[0].ToLower() == "/u")
+                if (abc[0].ToLower() == "/u" && abc.Length > 1)
                 {
                     productCode = abc[1];
                 }
