@@ -120,7 +120,7 @@ namespace tBreakWpfApplication.client
 				FORCE_UNLOCK_TIME = int.Parse(Properties.Settings.Default.DEBUG_forceUnlockTime);
 				
 			} else {
-				ui.Plan plan = ui.PlanService.GetActivePlan();
+				Plan plan = PlanService.GetActivePlan();
 				
 				ON_MODE = plan.OnMode;
 				
@@ -144,7 +144,7 @@ namespace tBreakWpfApplication.client
 		{
 			init();
 			
-			bool exitFlag = util.UserUtil.duplicatedProcess(PROCESS_NAME);
+			bool exitFlag = UserUtil.duplicatedProcess(PROCESS_NAME);
 			
 			if(!exitFlag)
 			{
@@ -236,9 +236,9 @@ namespace tBreakWpfApplication.client
 		
 		private System.Timers.Timer tBREAKtimer;
 		
-		public bool startV1()
+		public bool startTimer()
 		{
-			bool exitFlag = util.UserUtil.duplicatedProcess(PROCESS_NAME);
+			bool exitFlag = UserUtil.duplicatedProcess(PROCESS_NAME);
 			
 			if(!exitFlag)
 			{
@@ -254,7 +254,7 @@ namespace tBreakWpfApplication.client
 				tBREAKtimer.Elapsed += new ElapsedEventHandler(SessionOrBreak_Elapsed);
 				tBREAKtimer.Start();
 				
-				string userName = util.UserUtil.getLogonUserName();
+				string userName = UserUtil.getLogonUserName();
 				System.Windows.Window curWindow = System.Windows.Application.Current.MainWindow;
 				curWindow.Title = curWindow.Title + ": " + userName;
 				
@@ -323,7 +323,7 @@ namespace tBreakWpfApplication.client
 		private bool PROCESSING = false;
 		
 		private void SessionOrBreak_Elapsed(object sender, ElapsedEventArgs e) {
-			// This guards against overlapping passes. The timer in startV1 can fire again while an
+			// This guards against overlapping passes. The timer in startTimer can fire again while an
 			// earlier pass is still inside the long lock and unlock loops.
 			if(PROCESSING)
 			{
@@ -376,16 +376,16 @@ namespace tBreakWpfApplication.client
 								// A negative span means the stored time lies in the future, for
 								// example after the clock was changed. In that case the stored
 								// time is ignored and the break counts from now.
-								bool commonFlag1 = (span.TotalSeconds >= 0); // IS EXPIRED TIME AFTER CURRENT TIME ???
+								bool isPast = (span.TotalSeconds >= 0); // IS EXPIRED TIME AFTER CURRENT TIME ???
 								
-								if(commonFlag1)
+								if(isPast)
 								{
 									// The break is resumed only if less than LOCK_TIME has passed
 									// since it was recorded. Example: LOCK_TIME 300 with 120 s
 									// passed leaves 180 s of break. Otherwise the break counts as
 									// already served and its file is dropped.
-									bool commonFlag2 = (span.TotalSeconds < LOCK_TIME); // IS EXPIRED TIME BEFORE LOCK TIME ???
-									if(commonFlag2)
+									bool isWithinLockTime = (span.TotalSeconds < LOCK_TIME); // IS EXPIRED TIME BEFORE LOCK TIME ???
+									if(isWithinLockTime)
 									{
 										// borrow LOCK time if less then LOCK_TIME...
 										swElapsed.resetLockedTime(lastTime);
@@ -494,21 +494,21 @@ namespace tBreakWpfApplication.client
 								log = string.Format("WAITED_UNLOCK_TIME={0:F1} Seconds", span.TotalSeconds);
 								DEBUGClass.FileConsole_writeLine(log);
 								
-								bool commonFlag1 = (span.TotalSeconds >= 0); // IS EXPIRED TIME AFTER CURRENT TIME ???
-								if(commonFlag1)
+								bool isPast = (span.TotalSeconds >= 0); // IS EXPIRED TIME AFTER CURRENT TIME ???
+								if(isPast)
 								{
 									// A stored session is resumed only when it is still inside
 									// UNLOCK_TIME and the file was touched less than LOCK_TIME
 									// ago. In other words, the app was restarted soon enough that
 									// no break could have passed in between.
-									bool commonFlag2 = (span.TotalSeconds < UNLOCK_TIME); // IS EXPIRED TIME BEFORE UNLOCK TIME ???
-									if(commonFlag2)
+									bool isWithinUnlockTime = (span.TotalSeconds < UNLOCK_TIME); // IS EXPIRED TIME BEFORE UNLOCK TIME ???
+									if(isWithinUnlockTime)
 									{
 										DateTime fileTime = File.GetLastAccessTime(UNLOCK_TIME_FILE);
 										DateTime sysTime = DateTime.Now;
-										TimeSpan span2 = sysTime.Subtract(fileTime);
-										bool commonFlag3 = (span2.TotalSeconds < LOCK_TIME); // IS LAST ACCESS BEFORE LOCK TIME ???
-										if(commonFlag3)
+										TimeSpan accessSpan = sysTime.Subtract(fileTime);
+										bool isAccessedWithinLockTime = (accessSpan.TotalSeconds < LOCK_TIME); // IS LAST ACCESS BEFORE LOCK TIME ???
+										if(isAccessedWithinLockTime)
 										{
 											swElapsed.resetUnlockedTime(lastTime);
 											
@@ -602,8 +602,8 @@ namespace tBreakWpfApplication.client
 					
 					TO_LOCK = true; /* TO_LOCK=TRUE for LOCK */
 				}
-			} catch (Exception e3) {
-				FileConsole.WriteLine(e3.Message);
+			} catch (Exception ex) {
+				FileConsole.WriteLine(ex.Message);
 			}
 			PROCESSING = false;
 		}
@@ -617,7 +617,7 @@ namespace tBreakWpfApplication.client
 			}
 			else
 			{
-				return util.UserUtil.isLOCKED();
+				return UserUtil.isLOCKED();
 			}
 		}
 		
@@ -631,14 +631,14 @@ namespace tBreakWpfApplication.client
 			// just locked or about to release...
 			if((LOCK_TIME - remainTime) < NOTIFY_TIME || remainTime < NOTIFY_TIME)
 			{
-				double remain2 = remainTime/60;
+				double remainMinutes = remainTime/60;
 				
 				if(remainTime < NOTIFY_TIME)
 				{
-					if(remain2 > 1)
+					if(remainMinutes > 1)
 					{
-						double remain3 = UserUtil.scaleNumber(remain2, 0.5);
-						msg = string.Format("Release in {0:F1} minutes", remain3);
+						double roundedMinutes = UserUtil.scaleNumber(remainMinutes, 0.5);
+						msg = string.Format("Release in {0:F1} minutes", roundedMinutes);
 					}
 					else
 					{
@@ -649,19 +649,19 @@ namespace tBreakWpfApplication.client
 							DEBUGClass.NotifyWindow(false);
 						}
 						
-						msg = string.Format("Release in a minute");
+						msg = "Release in a minute";
 					}
 				}
 				else
 				{
-					if(remain2 > 1)
+					if(remainMinutes > 1)
 					{
-						double remain3 = UserUtil.scaleNumber(remain2, 0.5);
-						msg = string.Format("Lock {0:F1} minutes", remain3);
+						double roundedMinutes = UserUtil.scaleNumber(remainMinutes, 0.5);
+						msg = string.Format("Lock {0:F1} minutes", roundedMinutes);
 					}
 					else
 					{
-						msg = string.Format("Lock a minute");
+						msg = "Lock a minute";
 					}
 				}
 				
@@ -677,32 +677,32 @@ namespace tBreakWpfApplication.client
 			// REMAIN TIME...
 			if(DEBUG)
 			{
-				string title2 = null;
+				string newTitle = null;
 				
 				string title = DEBUGClass.getWindowTitle();
 				
 				if(title != null && title.StartsWith("LOCKED"))
 				{
-					title2 = title;
+					newTitle = title;
 				}
 				else if(title != null && title.StartsWith("UNLOCKED"))
 				{
 					// Dropping the first two characters turns "UNLOCKED..." into "LOCKED...".
 					// isLOCKED relies on that prefix in debug mode.
-					title2 = title.Substring(2);
+					newTitle = title.Substring(2);
 				}
 				else
 				{
-					title2 = "LOCKED: ["+Process.GetCurrentProcess().Id+"] "+title;
+					newTitle = "LOCKED: ["+Process.GetCurrentProcess().Id+"] "+title;
 				}
 				
-				DEBUGClass.setWindowTitle(title2);
+				DEBUGClass.setWindowTitle(newTitle);
 				
 				return true;
 			}
 			else
 			{
-				return util.UserUtil.lockCOMPUTER();
+				return UserUtil.lockCOMPUTER();
 			}
 		}
 		
@@ -720,12 +720,12 @@ namespace tBreakWpfApplication.client
 				
 				DEBUGClass.SetHitTestVisible(false);
 				
-				double remain2 = remainTime/60;
+				double remainMinutes = remainTime/60;
 				
-				if(remain2 > 1)
+				if(remainMinutes > 1)
 				{
-					double remain3 = UserUtil.scaleNumber(remain2, 0.5);
-					msg = string.Format("Break in {0:F1} minutes", remain3);
+					double roundedMinutes = UserUtil.scaleNumber(remainMinutes, 0.5);
+					msg = string.Format("Break in {0:F1} minutes", roundedMinutes);
 				}
 				else
 				{
@@ -736,7 +736,7 @@ namespace tBreakWpfApplication.client
 						DEBUGClass.NotifyWindow(true);
 					}
 					
-					msg = string.Format("Break in a minute");
+					msg = "Break in a minute";
 				}
 				
 				DEBUGClass.appCurrent.showBalloonTip(ToolTipIcon.Info
@@ -751,7 +751,7 @@ namespace tBreakWpfApplication.client
 			// REMAIN TIME...
 			if(DEBUG)
 			{
-				string title2 = null;
+				string newTitle = null;
 				
 				string title = DEBUGClass.getWindowTitle();
 				
@@ -759,21 +759,21 @@ namespace tBreakWpfApplication.client
 				{
 					// Prefixing "UN" is the reverse of the substring in lockCOMPUTER. It keeps the
 					// debug lock state readable from the title.
-					title2 = "UN"+title;
+					newTitle = "UN"+title;
 				}
 				else if(title != null && title.StartsWith("UNLOCKED"))
 				{
-					title2 = title;
+					newTitle = title;
 				}
 				else
 				{
-					title2 = "UNLOCKED: ["+Process.GetCurrentProcess().Id+"] "+title;
+					newTitle = "UNLOCKED: ["+Process.GetCurrentProcess().Id+"] "+title;
 				}
 				
-				DEBUGClass.setWindowTitle(title2);
+				DEBUGClass.setWindowTitle(newTitle);
 			}
 			
-			return util.UserUtil.unlockCOMPUTER();
+			return UserUtil.unlockCOMPUTER();
 		}
 		
 		public double remainLOCKTIME = 0;
@@ -783,8 +783,8 @@ namespace tBreakWpfApplication.client
 		
 		private bool synchronized = false;
 		
-		private void SessionOrBreak_Elapsed2(object sender, ElapsedEventArgs e) {
-			Console.WriteLine("SessionOrBreak_Elapsed2="+Thread.CurrentThread.ManagedThreadId+" "+DateTime.Now);
+		private void ForceSleep_Elapsed(object sender, ElapsedEventArgs e) {
+			Console.WriteLine("ForceSleep_Elapsed="+Thread.CurrentThread.ManagedThreadId+" "+DateTime.Now);
 			
 			// TO PREVENT SLEEP/SHUTDOWN IMMEDIATELY...
 			if(synchronized) return;
@@ -799,8 +799,8 @@ namespace tBreakWpfApplication.client
 					
 					forceSLEEP();
 				}
-				catch (Exception e4) {
-					FileConsole.WriteLine("ERROR: "+e4.Message);
+				catch (Exception ex) {
+					FileConsole.WriteLine("ERROR: "+ex.Message);
 				}
 				
 				synchronized = false;
@@ -823,7 +823,7 @@ namespace tBreakWpfApplication.client
 			double currTimeOn = (currHour*60)+currMinute;
 			
 			bool notifyFound = false;
-			bool onTheverge = false; // FOR NOTIFY (BEFORE STOP)...
+			bool onTheVerge = false; // FOR NOTIFY (BEFORE STOP)...
 			
 			// time offset for notifying go to bed...
 			double nextTime = currTimeOn + ((double)NOTIFY_TIME/60);
@@ -837,7 +837,7 @@ namespace tBreakWpfApplication.client
 			{
 				if((nextTime >= OFF_BEGIN) && (currTimeOn <= OFF_END))
 				{
-					onTheverge = true;
+					onTheVerge = true;
 					
 					if((currTimeOn >= OFF_BEGIN) && (currTimeOn <= OFF_END))
 					{
@@ -849,14 +849,14 @@ namespace tBreakWpfApplication.client
 			{
 				if(currTimeOn <= OFF_END)
 				{
-					onTheverge = true;
+					onTheVerge = true;
 				}
 				else if((nextTime >= OFF_BEGIN) && (currTimeOn <= 24*60))
 				{
-					onTheverge = true;
+					onTheVerge = true;
 				}
 				
-				if(onTheverge)
+				if(onTheVerge)
 				{
 					if(currTimeOn <= OFF_END)
 					{
@@ -871,7 +871,7 @@ namespace tBreakWpfApplication.client
 			
 			bool forceSLEEP = forceSleepWork("Good night"
 			                                 , notifyFound
-			                                 , onTheverge
+			                                 , onTheVerge
 			                                 , endOnMinutes
 			                                );
 			// After a forced night sleep, the user's accumulated usage is reset so the next day
@@ -879,7 +879,7 @@ namespace tBreakWpfApplication.client
 			if(forceSLEEP)
 			{
 				// INITIALIZE ALL LIMIT VALUE...
-				string userName = util.UserUtil.getLogonUserName();
+				string userName = UserUtil.getLogonUserName();
 				
 				XmlDB db = XmlDB.newInstance("USER");
 				db.resetUserLimit(userName);
@@ -912,7 +912,7 @@ namespace tBreakWpfApplication.client
 			LIMIT_TICK_TIME += TICK_TIME;
 			
 			// CUMULATIVE TIME...
-			string userName = util.UserUtil.getLogonUserName();
+			string userName = UserUtil.getLogonUserName();
 			
 			XmlDB db = XmlDB.newInstance("USER");
 			
@@ -965,7 +965,7 @@ namespace tBreakWpfApplication.client
 		                            , double remainMinute
 		                           )
 		{
-			string msg2 = null;
+			string msg = null;
 			
 			if(notify_found)
 			{
@@ -973,22 +973,22 @@ namespace tBreakWpfApplication.client
 				
 				if(remainMinute > 1)
 				{
-					double remain3 = UserUtil.scaleNumber(remainMinute, 0.5);
-					msg2 = string.Format("{0} in {1:F1} minutes", message, remain3);
+					double roundedMinutes = UserUtil.scaleNumber(remainMinute, 0.5);
+					msg = string.Format("{0} in {1:F1} minutes", message, roundedMinutes);
 				}
 				else
 				{
-					msg2 = string.Format("{0} in a minute", message);
+					msg = string.Format("{0} in a minute", message);
 					DEBUGClass.NotifyWindow(true);
 				}
 				
 				DEBUGClass.appCurrent.showBalloonTip(ToolTipIcon.Info
-				                                     , msg2
+				                                     , msg
 				                                     , " "
 				                                     , 5
 				                                    );
 				
-				DEBUGClass.showLockMessageBox(true, msg2);
+				DEBUGClass.showLockMessageBox(true, msg);
 			}
 			
 			if(found)
@@ -1008,13 +1008,13 @@ namespace tBreakWpfApplication.client
 				
 				DateTime initTime = DateTime.Now;
 				
-				msg2 = string.Format("{0}!", message);
+				msg = string.Format("{0}!", message);
 				DEBUGClass.appCurrent.showBalloonTip(ToolTipIcon.Info
-				                                     , msg2
+				                                     , msg
 				                                     , " "
 				                                     , GRACE_TIME
 				                                    );
-				DEBUGClass.showLockMessageBox(true, msg2);
+				DEBUGClass.showLockMessageBox(true, msg);
 				
 				TimeSpan span;
 				
@@ -1050,7 +1050,7 @@ namespace tBreakWpfApplication.client
 				}
 				else
 				{
-					return util.UserUtil.forceSLEEP();
+					return UserUtil.forceSLEEP();
 				}
 				
 			}
