@@ -400,7 +400,7 @@ namespace tBreakWpfApplication.client.ui
             if (userPlan != null)
                 throw new Exception(String.Format("Duplicate user's plan {0}: {1}!", logonName, plan.Name));
             XElement user = getUser(logonName);
-            XElement plan1 = new XElement("plan",
+            XElement planElement = new XElement("plan",
                             new XAttribute("name", plan.Name),
                             new XAttribute("onMode", plan.OnMode),
                             new XAttribute("offBegin", plan.OffBegin),
@@ -409,7 +409,7 @@ namespace tBreakWpfApplication.client.ui
                             new XAttribute("break", plan.SBreak),
                             new XAttribute("onTotal", plan.OnTotal)
                         );
-            user.Add(plan1);
+            user.Add(planElement);
         }
 
 
@@ -456,28 +456,28 @@ namespace tBreakWpfApplication.client.ui
             var userPlans = from plan in user.Descendants("plan")
                               select plan;
             List<Plan> arr = new List<Plan>();
-            Plan plan1;
+            Plan planItem;
             foreach (var plan in userPlans)
             {
-                plan1 = new Plan();
-                plan1.Name = plan.Attribute("name").Value;
-                plan1.OnMode = plan.Attribute("onMode").Value;
-                plan1.OffBegin = plan.Attribute("offBegin").Value;
-                plan1.OffEnd = plan.Attribute("offEnd").Value;
-                plan1.Session = plan.Attribute("session").Value;
-                plan1.SBreak = plan.Attribute("break").Value;
-                plan1.OnTotal = plan.Attribute("onTotal").Value;
+                planItem = new Plan();
+                planItem.Name = plan.Attribute("name").Value;
+                planItem.OnMode = plan.Attribute("onMode").Value;
+                planItem.OffBegin = plan.Attribute("offBegin").Value;
+                planItem.OffEnd = plan.Attribute("offEnd").Value;
+                planItem.Session = plan.Attribute("session").Value;
+                planItem.SBreak = plan.Attribute("break").Value;
+                planItem.OnTotal = plan.Attribute("onTotal").Value;
                 if (plan.Attribute("active") != null)
                 {
-                    plan1.Active = plan.Attribute("active").Value;
-                    plan1.IsSelected = true;
+                    planItem.Active = plan.Attribute("active").Value;
+                    planItem.IsSelected = true;
                 }
                 else
                 {
-                    plan1.Active = "0";
-                    plan1.IsSelected = false;
+                    planItem.Active = "0";
+                    planItem.IsSelected = false;
                 }
-                arr.Add(plan1);
+                arr.Add(planItem);
             }
             return arr;
         }
@@ -636,8 +636,8 @@ namespace tBreakWpfApplication.client.ui
             //
             // reset if timestamp is yesterday
             // 
-            XAttribute tsstamp = user.Attribute("timestamp");
-            if (tsstamp == null)
+            XAttribute timestamp = user.Attribute("timestamp");
+            if (timestamp == null)
             {
                 // A missing or empty stamp starts a new day: elapsed is set to 0 before the
                 // interval is added.
@@ -646,7 +646,7 @@ namespace tBreakWpfApplication.client.ui
             }
             else
             {
-                if ((tsstamp.Value == null) || (tsstamp.Value.Length == 0))
+                if ((timestamp.Value == null) || (timestamp.Value.Length == 0))
                 {
                     user.SetAttributeValue("timestamp", DateTime.Now);
                     user.SetAttributeValue("elapsed", 0);
@@ -656,7 +656,7 @@ namespace tBreakWpfApplication.client.ui
                     // The stamp is written with DateTime's default string form and parsed with the
                     // current culture, so a culture change between write and read can make this
                     // throw.
-                    DateTime then = DateTime.Parse(tsstamp.Value);
+                    DateTime then = DateTime.Parse(timestamp.Value);
                     // A stamp from any other date resets the counter.
                     if (DateTime.Now.Date != then.Date)
                     {

@@ -30,21 +30,21 @@ namespace tBreakWpfApplication.client.util
         }
  
 
-        public static double scaleNumber(double nber, double scale)
+        public static double scaleNumber(double number, double scale)
         {
             // Rounds to the nearest multiple of scale, halves going up: 17 with scale 5 leaves 2
             // and becomes 15, 18 leaves 3 and becomes 20. Scale 0 makes the remainder NaN.
-            double resto = nber % scale;
-            if (resto >= scale / 2)
+            double remainder = number % scale;
+            if (remainder >= scale / 2)
             {
                 // round up
-                nber = (nber) + (scale - resto);
+                number = number + (scale - remainder);
             }
             else
             {
-                nber = (nber) - resto;
+                number = number - remainder;
             }
-            return nber;
+            return number;
         }
   
         public static  string  shorten(String text, int linenum)
@@ -55,8 +55,7 @@ namespace tBreakWpfApplication.client.util
            Match m = re.Match(text);
            if (m.Success)
            {
-              String t  = m.Groups[0].Value; 
-              return t;
+              return m.Groups[0].Value;
            }
            else
            {
@@ -66,8 +65,7 @@ namespace tBreakWpfApplication.client.util
         public static String getDirectory(String file)
         {
            // Throws if file has no backslash, since LastIndexOf returns -1.
-           String dir = file.Substring( 0, file.LastIndexOf( "\\"));
-           return dir;
+           return file.Substring( 0, file.LastIndexOf( "\\"));
         }
          
         public static void systemStoreActiveUser(string userSID, string userName, int sessId)
@@ -138,8 +136,7 @@ namespace tBreakWpfApplication.client.util
         {
             WindowsIdentity wid = WindowsIdentity.GetCurrent();
             WindowsPrincipal wp = new WindowsPrincipal(wid);
-            bool isAdmin = wp.IsInRole(WindowsBuiltInRole.Administrator);
-            return isAdmin;
+            return wp.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
          public static string getLogonUserName()
@@ -203,7 +200,6 @@ namespace tBreakWpfApplication.client.util
                 {
                     if (!process.HasExited)
                     {
-                        int pid = process.Id;
                         return process;
                     }
                 }
@@ -246,7 +242,6 @@ namespace tBreakWpfApplication.client.util
             Process process = getProcess(processName);
             if (process != null)
             {
-                ProcessStartInfo procStartInfo = process.StartInfo;
                 IntPtr hWnd = process.MainWindowHandle;
                 int textLen = Win32Util.GetWindowTextLength(hWnd);
                 StringBuilder text = new StringBuilder(textLen + 1);
@@ -278,11 +273,11 @@ namespace tBreakWpfApplication.client.util
         }
         public static bool systemIsInstalledForME(string userSID, string userName)
         {
-            string userSID2 = null;
-            string uName2 = null;
-            systemGetInstalledUser(out userSID2, out uName2);
+            string installedSID = null;
+            string installedName = null;
+            systemGetInstalledUser(out installedSID, out installedName);
             // EVERYONE marks a machine-wide install that matches every user.
-            if ("EVERYONE".Equals(uName2) || userName.Equals(uName2))
+            if ("EVERYONE".Equals(installedName) || userName.Equals(installedName))
             {
                 return true;
             }
@@ -406,15 +401,15 @@ namespace tBreakWpfApplication.client.util
         }
         public static bool isPROCESSOR_ARCHITEW64()
         {
-            string procsessArch  = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-            string procsessArch2 = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432");
-            if (procsessArch2 == null)
+            string processArch = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
+            string processArchW6432 = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432");
+            if (processArchW6432 == null)
             {
-                procsessArch2 = "";
+                processArchW6432 = "";
             }
             // PROCESSOR_ARCHITEW6432 is set for a 32-bit process on 64-bit Windows, so either
             // variable saying AMD64 means a 64-bit machine.
-            return (procsessArch.ToUpper().Equals("AMD64") || procsessArch2.ToUpper().Equals("AMD64"));
+            return (processArch.ToUpper().Equals("AMD64") || processArchW6432.ToUpper().Equals("AMD64"));
         }
         public static void printRunKey()
         {
@@ -488,29 +483,29 @@ namespace tBreakWpfApplication.client.util
             {
                 if (rk != null)
                 {
-                    foreach (string sk in rk.GetSubKeyNames())
+                    foreach (string subKeyName in rk.GetSubKeyNames())
                     {
-                        using (RegistryKey sk2 = rk.OpenSubKey(sk))
+                        using (RegistryKey subKey = rk.OpenSubKey(subKeyName))
                         {
                             try
                             {
                                 string displayName = null;
-                                if (sk2.GetValue("DisplayName") != null)
+                                if (subKey.GetValue("DisplayName") != null)
                                 {
-                                    displayName = sk2.GetValue("DisplayName").ToString();
+                                    displayName = subKey.GetValue("DisplayName").ToString();
                                     if (displayName.Contains(appname))
                                     {
                                         // Each matching entry replaces the table, so the last
                                         // matching uninstall entry wins.
                                         values = new Hashtable();
-                                        values.Add("RegistryKeyLocation", sk2.ToString());
-                                        foreach (string valueName in sk2.GetValueNames())
+                                        values.Add("RegistryKeyLocation", subKey.ToString());
+                                        foreach (string valueName in subKey.GetValueNames())
                                         {
                                             // RegistryKeyLocation is added first, so a value with
                                             // that name cannot overwrite it.
                                             if (!values.ContainsKey(valueName))
                                             {
-                                                values.Add(valueName, sk2.GetValue(valueName).ToString());
+                                                values.Add(valueName, subKey.GetValue(valueName).ToString());
                                             }
                                         }
                                     }
@@ -611,8 +606,7 @@ namespace tBreakWpfApplication.client.util
             string sys32Path = Environment.GetEnvironmentVariable("SystemRoot");
             // The 5-second wait in runCommand blocks the caller before returning; the result only
             // says the process started, not that the lock took effect.
-            bool ret = runCommand(sys32Path + @"\system32\Rundll32.exe", "User32.dll,LockWorkStation", 5);
-            return ret;
+            return runCommand(sys32Path + @"\system32\Rundll32.exe", "User32.dll,LockWorkStation", 5);
         }
         public static bool unlockCOMPUTER()
         {
@@ -623,8 +617,7 @@ namespace tBreakWpfApplication.client.util
             string sys32Path = Environment.GetEnvironmentVariable("SystemRoot");
             // Arguments are passed as text to SetSuspendState; the result only reflects that
             // rundll32 started.
-            bool ret = runCommand(sys32Path + @"\system32\Rundll32.exe", "powrprof.dll,SetSuspendState 0,1,0", 5);
-            return ret;
+            return runCommand(sys32Path + @"\system32\Rundll32.exe", "powrprof.dll,SetSuspendState 0,1,0", 5);
         }
         
         //< Windows Check Idle
