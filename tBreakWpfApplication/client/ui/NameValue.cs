@@ -58,7 +58,7 @@ namespace tBreakWpfApplication.client.ui
                 if (xv > yv) return 1;
                 return 0;
             }
-            catch (Exception e) {
+            catch (Exception) {
                 System.Console.WriteLine(x.Value.GetType());
                 return x.Value.CompareTo(y.Value);
             }

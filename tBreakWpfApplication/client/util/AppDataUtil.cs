@@ -14,9 +14,7 @@ namespace tBreakWpfApplication.client.util
         
         public static String getErrorFile()
         {
-            String vErrorFile = getCommonTempDir() + @"\~" + CryptUtil.EncodeConstString(@"ERROR") + ".tmp";
-  
-            return vErrorFile;
+            return getCommonTempDir() + @"\~" + CryptUtil.EncodeConstString(@"ERROR") + ".tmp";
         }
 
         public static String getLicenseFile(String license)
@@ -30,20 +28,17 @@ namespace tBreakWpfApplication.client.util
         {
             if (dbType.Equals("SYSTEM")) // SYSTEM
             {
-                String vErrorFile = getCommonTempDir() + @"\~" + CryptUtil.EncodeConstString(dbType) + ".tmp";
-                return vErrorFile;
+                return getCommonTempDir() + @"\~" + CryptUtil.EncodeConstString(dbType) + ".tmp";
             }
             else // User
             {
-                String vErrorFile = getUserTempDir() + @"\~" + CryptUtil.EncodeConstString(dbType) + ".tmp";
-                return vErrorFile;
+                return getUserTempDir() + @"\~" + CryptUtil.EncodeConstString(dbType) + ".tmp";
             }
         }
 
         public static String getDownloadedFile(String filename)
         {
-            String vErrorFile = getCommonTempDir() + @"\~" + filename;
-            return vErrorFile;
+            return getCommonTempDir() + @"\~" + filename;
         }
         
         public static String getTimeFile(String dirType , String modeType , String fileType)
@@ -63,13 +58,11 @@ namespace tBreakWpfApplication.client.util
             }
             if (fileType.Equals("LOCK_TIME_FILE"))
             {
-                String vTimeFile1 = vTmp + @"\~" + CryptUtil.EncodeConstString("LOCK") + ".tmp";
-                return vTimeFile1;
+                return vTmp + @"\~" + CryptUtil.EncodeConstString("LOCK") + ".tmp";
             }
             else
             {
-                String vTimeFile2 = vTmp + @"\~" + CryptUtil.EncodeConstString("UNLOCK") + ".tmp";
-                return vTimeFile2;
+                return vTmp + @"\~" + CryptUtil.EncodeConstString("UNLOCK") + ".tmp";
             }
 
 
@@ -132,17 +125,17 @@ namespace tBreakWpfApplication.client.util
          * permissions usually, we provide the permission to All , but you 
          * can have more granualar control on this.
          **/
-        private static void AssignCommonFilePermission0(String dirpath)
+        private static void DemandCommonFilePermission(String dirpath)
         {
-            FileIOPermission f1 = new FileIOPermission(FileIOPermissionAccess.AllAccess, dirpath);
+            FileIOPermission permission = new FileIOPermission(FileIOPermissionAccess.AllAccess, dirpath);
 
             try
             {
-                f1.AllFiles = FileIOPermissionAccess.AllAccess;
-                f1.AllLocalFiles = FileIOPermissionAccess.AllAccess;
+                permission.AllFiles = FileIOPermissionAccess.AllAccess;
+                permission.AllLocalFiles = FileIOPermissionAccess.AllAccess;
 
                 // Demand Your set Permissions
-                f1.Demand();
+                permission.Demand();
             }
             catch (System.Security.SecurityException s)
             {

@@ -17,7 +17,7 @@ namespace tBreakWpfApplication.client.util
         {
             if (rsa == null)
             {
-                CspParameters cspParams = new CspParameters((int)1);
+                CspParameters cspParams = new CspParameters(1);
                 cspParams.KeyContainerName = "SpiderContainer";
                 
                 cspParams.Flags = CspProviderFlags.UseMachineKeyStore;
@@ -125,11 +125,11 @@ namespace tBreakWpfApplication.client.util
             
             // Encrypt  data.
            
-            byte[] bytearray1 = new byte[0];
+            byte[] encryptedData = new byte[0];
 
             try
             {
-                bytearray1 = rsa.Encrypt(dataToEncrypt, false);
+                encryptedData = rsa.Encrypt(dataToEncrypt, false);
             }
             catch (CryptographicException ce)
             {
@@ -138,22 +138,22 @@ namespace tBreakWpfApplication.client.util
             }
 
 
-            return System.Convert.ToBase64String(bytearray1);
+            return System.Convert.ToBase64String(encryptedData);
         }
 
         public static String DecryptData(String data2Decrypt)
         {
             AssignParameter();
             
-            byte[] bytearray1 = System.Convert.FromBase64String(data2Decrypt);
+            byte[] dataToDecrypt = System.Convert.FromBase64String(data2Decrypt);
 
             rsa.FromXmlString(publicPrivateKeyXML);
 
-            byte[] bytearrayOut = new byte[0];
+            byte[] decryptedData = new byte[0];
 
             try
             {
-                bytearrayOut = rsa.Decrypt(bytearray1, false);
+                decryptedData = rsa.Decrypt(dataToDecrypt, false);
             }
             catch (CryptographicException ce)
             {
@@ -162,7 +162,7 @@ namespace tBreakWpfApplication.client.util
             }
 
             // Convert the byte array back to a string message
-            return System.Text.Encoding.UTF8.GetString(bytearrayOut);
+            return System.Text.Encoding.UTF8.GetString(decryptedData);
             
         }
 
@@ -171,16 +171,16 @@ namespace tBreakWpfApplication.client.util
         
         private static string _cachedSecretKey = null ;
         
-        public static String GenerateKey0()
+        public static String GenerateRandomKey()
         {
             if (Rijndael_NOT_WORK)
             {
-                Rijndael rijn = Rijndael.Create() as Rijndael;
+                Rijndael rijn = Rijndael.Create();
                 return Encoding.ASCII.GetString(rijn.Key);
             }
             else
             {
-                DES desCrypto = (DES)DES.Create();
+                DES desCrypto = DES.Create();
                 return Encoding.ASCII.GetString(desCrypto.Key);
             }
             

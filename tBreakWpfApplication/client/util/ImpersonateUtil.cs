@@ -69,9 +69,9 @@ namespace tBreakWpfApplication.client.util
                     context = null;
                 }
             }
-            catch (Exception Ex2)
+            catch (Exception ex)
             {
-                FileConsole.WriteLine("ERROR: AdminAuthenticate " + Ex2.Message);
+                FileConsole.WriteLine("ERROR: AdminAuthenticate " + ex.Message);
             }
             _cachedIsAdminAuthenticated = val;
             return val;
