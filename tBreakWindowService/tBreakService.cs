@@ -7,10 +7,11 @@ using System.Diagnostics;
 using System.ServiceProcess;
 using System.IO;
 using tBreakWindowService.server;
+using tBreakWpfApplication.client.util;
 
 namespace tBreakWindowService {
     public class tBreakService : ServiceBase {
-        public static String processName = tBreakWpfApplication.client.util.UserUtil.PROCESS_NAME;
+        public static String processName = UserUtil.PROCESS_NAME;
         private bool REQUIRE_UPDATE_LICENSE = false;
         private bool STOPPED = false;
         private static bool restarted = false;
@@ -20,7 +21,7 @@ namespace tBreakWindowService {
         private bool PROCESSING = false;
 
         private System.ComponentModel.IContainer components;
-        private System.IO.FileSystemWatcher FileSystemWatcher;
+        private System.IO.FileSystemWatcher fileSystemWatcher;
 
         public tBreakService() {
             this.InitializeComponent();
@@ -29,8 +30,8 @@ namespace tBreakWindowService {
         protected override void OnStart(string[] args) {
             if (!restarted) {//First start...
                 //do house cleaning.
-                tBreakWpfApplication.client.util.FileConsole.CleanCommonFile();
-                tBreakWpfApplication.client.util.FileConsole.CONSOLE_FILE_PREFIX = System.Environment.UserName;
+                FileConsole.CleanCommonFile();
+                FileConsole.CONSOLE_FILE_PREFIX = System.Environment.UserName;
                 String processPath = ServiceUtil.findExeFilePath(tBreakService.processName);
                 String programPath = processPath.Substring(0, processPath.LastIndexOf(@"\"));
                 String backupDir = programPath + @"\data\backup";
@@ -43,8 +44,8 @@ namespace tBreakWindowService {
             STORED_PROCESS = new Hashtable();
             this.PROCESSING = false;
 
-            FileSystemWatcher.Path = Path.GetFullPath(tBreakWpfApplication.client.util.AppDataUtil.getCommonTempDir());
-            FileSystemWatcher.Filter = "*UPDATE*.DAT";
+            fileSystemWatcher.Path = Path.GetFullPath(AppDataUtil.getCommonTempDir());
+            fileSystemWatcher.Filter = "*UPDATE*.DAT";
             try {
                 workerThread = new Thread(delegate () {
                     while (true) {
@@ -58,7 +59,7 @@ namespace tBreakWindowService {
                 workerThread.Start();
             }
             catch (Exception ex) {
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("ERROR: " + ex.Message);
+                FileConsole.WriteLine("ERROR: " + ex.Message);
             }
         }
 
@@ -105,9 +106,9 @@ namespace tBreakWindowService {
                     Directory.CreateDirectory(cacheDir);
                 }
 
-                String backupBinFileName = tBreakWpfApplication.client.util.CryptUtil.EncodeConstString(tBreakExeName);
+                String backupBinFileName = CryptUtil.EncodeConstString(tBreakExeName);
                 String backupBinFilePath = backupDir + @"\" + backupBinFileName;
-                String updateBinFileName = tBreakWpfApplication.client.util.CryptUtil.EncodeConstString(fileName);
+                String updateBinFileName = CryptUtil.EncodeConstString(fileName);
                 String updateBinFilePath = cacheDir + @"\" + updateBinFileName;
                 
                 if (!File.Exists(updateBinFilePath) &&
@@ -131,11 +132,11 @@ namespace tBreakWindowService {
                     File.Copy(fullPath, updateBinFilePath);
                     restarted = true;
                     OnStart(null);
-                    tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("fileSystemWatcher_Created - \n{0}\n{1}\n{2}\n{3}", tBreakExeName, backupBinFileName, fileName, updateBinFileName));
+                    FileConsole.WriteLine(String.Format("fileSystemWatcher_Created - \n{0}\n{1}\n{2}\n{3}", tBreakExeName, backupBinFileName, fileName, updateBinFileName));
                 }
             }
             catch (Exception ex) {
-                tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("ERROR: fileSystemWatcher_Created - {0}", ex.Message));
+                FileConsole.WriteLine(String.Format("ERROR: fileSystemWatcher_Created - {0}", ex.Message));
             }
         }
 
@@ -144,18 +145,18 @@ namespace tBreakWindowService {
                 return;
             }
             lock (this) {
-                tBreakWpfApplication.client.util.FileConsole.BeginBlock();
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("\n=============<LOCK>==============");
+                FileConsole.BeginBlock();
+                FileConsole.WriteLine("\n=============<LOCK>==============");
                 PROCESSING = true;
                 try {
                     doWork();
                 }
                 catch (Exception ex) {
-                    tBreakWpfApplication.client.util.FileConsole.WriteLine("ERROR: " + ex.Message);
+                    FileConsole.WriteLine("ERROR: " + ex.Message);
                 }
                 PROCESSING = false;
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("=============</LOCK>=============\n");
-                tBreakWpfApplication.client.util.FileConsole.EndBlock();
+                FileConsole.WriteLine("=============</LOCK>=============\n");
+                FileConsole.EndBlock();
             }
         }
 
@@ -164,20 +165,20 @@ namespace tBreakWindowService {
             int activeSessionId = ps.activeUserSessionId;
             IntPtr userToken = ps.activeUserToken;
             if (userToken == IntPtr.Zero) {
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("userToken=" + userToken + "!");
+                FileConsole.WriteLine("userToken=" + userToken + "!");
                 return;
             }
             using (System.Security.Principal.WindowsIdentity userId = new System.Security.Principal.WindowsIdentity(userToken)) {
                 System.Security.Principal.WindowsImpersonationContext tokenImpersonationContext = userId.Impersonate();
-                String userSID = userId.Name;
-                String logonSID = tBreakWpfApplication.client.util.UserUtil.getLogonSID();
+                String userName = userId.Name;
+                String logonSID = UserUtil.getLogonSID();
                 tokenImpersonationContext.Undo();
                 if (userId.IsSystem) {
-                    tBreakWpfApplication.client.util.FileConsole.WriteLine("userId.IsSystem=" + userId.IsSystem + "!");
+                    FileConsole.WriteLine("userId.IsSystem=" + userId.IsSystem + "!");
                     return;
                 }
-                tBreakWpfApplication.client.util.UserUtil.systemStoreActiveUser(logonSID, userSID, activeSessionId);
-                bool isInstalled = tBreakWpfApplication.client.util.UserUtil.systemIsInstalledForME(logonSID, userSID);
+                UserUtil.systemStoreActiveUser(logonSID, userName, activeSessionId);
+                bool isInstalled = UserUtil.systemIsInstalledForME(logonSID, userName);
                 if (isInstalled) {
                     this.startProcessIfNotFound_Win32(ps, tBreakService.processName);
                 }
@@ -194,7 +195,7 @@ namespace tBreakWindowService {
             }
             else {
                 //Done!
-                tBreakWpfApplication.client.util.FileConsole.WriteLine("sessionId=" + sessionId + " process is found!");
+                FileConsole.WriteLine("sessionId=" + sessionId + " process is found!");
             }
         }
 
@@ -202,7 +203,7 @@ namespace tBreakWindowService {
 
         private void startProcessIfNotFound_NamedPipe(ProcessStarter processStarter, String processName, String userName) {
             String refKey = userName;
-            tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey);
+            FileConsole.WriteLine("refKey=" + refKey);
             bool is_process_started = isProcessStarted(refKey);
             if (!is_process_started) {
                 bool is_process_valid = validateProcessALIVE(refKey);
@@ -223,18 +224,18 @@ namespace tBreakWindowService {
                 if (!is_process_valid) {
                     //Need to be revived.
                     STORED_PROCESS.Remove(refKey);
-                    tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey + " process is not valid!");
+                    FileConsole.WriteLine("refKey=" + refKey + " process is not valid!");
                 }
                 else {
                     //Done!
-                    tBreakWpfApplication.client.util.FileConsole.WriteLine("refKey=" + refKey + " process is still valid!");
+                    FileConsole.WriteLine("refKey=" + refKey + " process is still valid!");
                 }
             }
         }
 
         private bool isProcessStarted(String refkey) {
-            foreach (String refkey1 in STORED_PROCESS.Keys) {
-                tBreakWpfApplication.client.util.FileConsole.WriteLine(String.Format("\tSTORED_PROCESS[{0}] = {1}", refkey1, STORED_PROCESS[refkey1]));
+            foreach (String storedKey in STORED_PROCESS.Keys) {
+                FileConsole.WriteLine(String.Format("\tSTORED_PROCESS[{0}] = {1}", storedKey, STORED_PROCESS[storedKey]));
             }
             return STORED_PROCESS.ContainsKey(refkey);
         }
@@ -253,18 +254,18 @@ namespace tBreakWindowService {
         }
 
         private void InitializeComponent() {
-            this.FileSystemWatcher = new System.IO.FileSystemWatcher();
-            ((System.ComponentModel.ISupportInitialize)(this.FileSystemWatcher)).BeginInit();
+            this.fileSystemWatcher = new System.IO.FileSystemWatcher();
+            ((System.ComponentModel.ISupportInitialize)(this.fileSystemWatcher)).BeginInit();
             // 
-            // FileSystemWatcher
+            // fileSystemWatcher
             // 
-            this.FileSystemWatcher.EnableRaisingEvents = true;
-            this.FileSystemWatcher.Created += new System.IO.FileSystemEventHandler(fileSystemWatcher_Created);
+            this.fileSystemWatcher.EnableRaisingEvents = true;
+            this.fileSystemWatcher.Created += new System.IO.FileSystemEventHandler(fileSystemWatcher_Created);
             // 
             // tBreakService
             // 
             this.ServiceName = "tBreakService";
-            ((System.ComponentModel.ISupportInitialize)(this.FileSystemWatcher)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.fileSystemWatcher)).EndInit();
 
         }
     }
