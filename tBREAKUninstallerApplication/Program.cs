@@ -16,10 +16,10 @@ namespace tBREAKUninstallerApplication
             String productCode = "{DEAB40C4-EAA6-402A-982B-C0A19278BCB2}";
             foreach (String myArg in myArgs)
             {
-                String[] abc = myArg.Split("=".ToCharArray());
-                if (abc[0].ToLower() == "/u" && abc.Length > 1)
+                String[] parts = myArg.Split("=".ToCharArray());
+                if (parts[0].ToLower() == "/u" && parts.Length > 1)
                 {
-                    productCode = abc[1];
+                    productCode = parts[1];
                 }
             }
             uninstall(productCode);
@@ -38,14 +38,14 @@ namespace tBREAKUninstallerApplication
 
 
 
-        static void Main1(string[] args)
+        static void CheckLockOnFadeScreen(string[] args)
         {
             try
             {
-                tBreakWpfApplication.client.util.Win32Util.RunSwitchToFadeScreen();
+                Win32Util.RunSwitchToFadeScreen();
                 Thread.Sleep(MonitorLOCK.TICK_TIME * 1000);
-                tBreakWpfApplication.client.util.UserUtil.isLOCKED();
-                tBreakWpfApplication.client.util.Win32Util.RunSwitchToOrigScreen();
+                UserUtil.isLOCKED();
+                Win32Util.RunSwitchToOrigScreen();
             }
             catch (Exception e)
             {
@@ -54,11 +54,11 @@ namespace tBREAKUninstallerApplication
             Console.ReadLine();
         }
 
-        static void Main2(string[] args)
+        static void PrintInstalledSoftwareKey(string[] args)
         {
             try
             {
-                Hashtable ht = tBreakWpfApplication.client.util.UserUtil.systemGetInstalledSoftware(tBreakWpfApplication.client.util.UserUtil.INSTALLED_DISPLAY_NAME);
+                Hashtable ht = UserUtil.systemGetInstalledSoftware(UserUtil.INSTALLED_DISPLAY_NAME);
                 if (ht != null)
                 {
                     String loc = (String)ht["RegistryKeyLocation"];
@@ -78,12 +78,12 @@ namespace tBREAKUninstallerApplication
             Console.ReadLine(); 
         }
 
-        static void Main3(string[] args)
+        static void PrintValueAfterEquals(string[] args)
         {
             try
             {
-                String abc = "abc=1.2.3";
-                Console.WriteLine(abc.Substring(abc.IndexOf("=")  + 1));
+                String arg = "abc=1.2.3";
+                Console.WriteLine(arg.Substring(arg.IndexOf("=")  + 1));
             }
             catch (Exception e)
             {
