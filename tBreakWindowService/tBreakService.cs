@@ -242,8 +242,7 @@ namespace tBreakWindowService {
 
         private bool validateProcessALIVE(String refKey) {
             PipeClient pc = new PipeClient(refKey);
-            bool is_process_valid = pc.runRead();
-            return is_process_valid;
+            return pc.runRead();
         }
 
         protected override void Dispose(bool disposing) {

@@ -149,10 +149,8 @@ namespace tBreakWpfApplication.client.ui
         public override string ToString()
         {
 
-            String str = String.Format("Plan {0}: Mode {1}, Session {2}, break {3}, total {4}",
+            return String.Format("Plan {0}: Mode {1}, Session {2}, break {3}, total {4}",
                 this.Name, this.OnMode, this.Session, this.SBreak, this.OnTotal);
-
-            return str;
         }
     }
 }

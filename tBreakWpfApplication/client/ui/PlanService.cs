@@ -214,8 +214,7 @@ class PlanService {
         initUserXmlDB();
         String userName = util.UserUtil.getLogonUserName();
         XmlDB xmlDB = XmlDB.newInstance("USER");
-        Plan plan =  xmlDB.getActiveUserPlan(userName);
-        return plan;
+        return xmlDB.getActiveUserPlan(userName);
     }
 
     public static void SetActivePlan(Plan plan) {

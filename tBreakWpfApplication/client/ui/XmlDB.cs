@@ -108,8 +108,7 @@ namespace tBreakWpfApplication.client.ui
         private XDocument HandleRead(String xfile)
         {
             String xStr = CryptUtil.DecryptFile(xfile, sSecretKey);
-            XDocument xDoc = XDocument.Parse(xStr, LoadOptions.None);
-            return xDoc;
+            return XDocument.Parse(xStr, LoadOptions.None);
         }
 
         private XmlDB(String xfile, bool encrypted)
@@ -313,10 +312,9 @@ namespace tBreakWpfApplication.client.ui
         public XElement getUser(String logonName)
         {
             // The match is an exact, case-sensitive comparison of the logonName attribute.
-            XElement user = xmlDoc.Root.Elements("user")
+            return xmlDoc.Root.Elements("user")
                                 .Where(u => (String)u.Attribute("logonName") == logonName)
                                 .FirstOrDefault();
-            return user;
         }
         public bool isUserExisted(String logonName)
         {
@@ -441,10 +439,9 @@ namespace tBreakWpfApplication.client.ui
             XElement user = getUser(logonName);
             if (user == null)
                 throw new Exception(String.Format("No such {0} user!", logonName));
-            XElement plan = user.Elements("plan")
+            return user.Elements("plan")
                                 .Where(p => (String)p.Attribute("name") == planName)
                                 .FirstOrDefault();
-            return plan;
         }
         public List<Plan> listUserPlans(String logonName)
         {
