@@ -869,14 +869,14 @@ namespace tBreakWpfApplication.client
 				}
 			}
 			
-			bool forceSLEEP = forceSleepWork("Good night"
-			                                 , notifyFound
-			                                 , onTheVerge
-			                                 , endOnMinutes
-			                                );
+			bool slept = forceSleepWork("Good night"
+			                            , notifyFound
+			                            , onTheVerge
+			                            , endOnMinutes
+			                           );
 			// After a forced night sleep, the user's accumulated usage is reset so the next day
 			// starts from zero.
-			if(forceSLEEP)
+			if(slept)
 			{
 				// INITIALIZE ALL LIMIT VALUE...
 				string userName = UserUtil.getLogonUserName();

@@ -121,8 +121,8 @@ namespace tBreakWpfApplication.client.util
         {
             // A machine-wide install needs an administrator; otherwise only the user recorded as
             // installer is authorized.
-            bool _isSoftwareInstalledHKLM = systemIsSoftwareInstalledHKLM();
-            if (_isSoftwareInstalledHKLM)
+            bool isSoftwareInstalledHKLM = systemIsSoftwareInstalledHKLM();
+            if (isSoftwareInstalledHKLM)
             {
                 return isLogonAdmin();
             }
